@@ -1,0 +1,9 @@
+namespace Alnotor
+{
+    /// <summary>
+    /// The kind of a LoggerFilterSettings filter.
+    /// </summary>
+    public enum LoggerFilterType
+    {
+    }
+}
