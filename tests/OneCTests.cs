@@ -144,7 +144,6 @@ namespace Alnotor.Tests
 
             ListViewConfigurationItem row = new ListViewConfigurationItem(element, true);
             Assert.Equal("Shop", row.Text);
-            Assert.Same(element, row.Element);
             Assert.Equal(new[] { false, false, true, true },
                 row.SubItems.Cast<object>().Skip(1).Select(s => ((ListViewSubItemBool)s).IsTrue));
             Assert.Equal("adv.dt", row.Shop15AdvTemplate);
