@@ -19,17 +19,18 @@ namespace Alnotor
             if (string.IsNullOrEmpty(value))
                 return false;
 
-            // The name table is built on the first call and reused after that.
+            // The name table is built on the first call and reused after that. It is shared only once full.
             if (_levelLogNames == null)
             {
                 string[] levelLogNames = System.Enum.GetNames(typeof(LevelLog));
-                _levelLogNames = new Dictionary<string, LevelLog>();
+                Dictionary<string, LevelLog> names = new Dictionary<string, LevelLog>();
 
                 foreach (string name in levelLogNames)
                 {
                     LevelLog ll = (LevelLog)System.Enum.Parse(typeof(LevelLog), name);
-                    _levelLogNames.Add(name.ToLower(), ll);
+                    names.Add(name.ToLower(), ll);
                 }
+                _levelLogNames = names;
             }
 
             string llText = value.ToLower();

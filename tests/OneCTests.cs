@@ -107,7 +107,10 @@ namespace Alnotor.Tests
                 "  <Config name='Lower case' id='lower' OnlineSupport='true' BatchSupport='false' />",
                 "</Configs>");
 
-            List<OneCConfigurationElement> list = OneCConfigurationElement.GetAvaliableList(dir);
+            List<OneCConfigurationElement> list;
+            // Another reader holds the file open; loading only reads it.
+            using (File.Open(Path.Combine(dir, "1CConfigs.xml"), FileMode.Open, FileAccess.Read, FileShare.Read))
+                list = OneCConfigurationElement.GetAvaliableList(dir);
 
             Assert.Equal(new[] { "Shop", "Lower case" }, list.Select(e => e.Name));
             OneCConfigurationElement shop = list[0];

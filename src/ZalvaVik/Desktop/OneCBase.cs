@@ -229,7 +229,7 @@ namespace Alnotor.ZalvaVik.Desktop
                         lastBase = null;
                         oneCVersion = defOneC;
                     }
-                    else if (strLine.Contains("Version="))
+                    else if (strLine.StartsWith("Version="))
                     {
                         // Drops the first 8 characters, the length of "Version=". An empty value
                         // keeps the current version.

@@ -46,10 +46,10 @@ namespace Alnotor.ZalvaVik.Desktop
             // With no resolver, the loader fetches no external resources named in the document.
             doc.XmlResolver = null;
             var file = Path.Combine(folder, configName);
-            using (Stream stream = File.Exists(file) ? File.Open(file, FileMode.Open) : typeof(OneCConfigurationElement).Assembly.GetManifestResourceStream(configFile))
+            using (Stream stream = File.Exists(file) ? File.Open(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite) : typeof(OneCConfigurationElement).Assembly.GetManifestResourceStream(configFile))
             {
                 doc.Load(stream);
-                foreach (XmlNode conf in doc["Configs"].ChildNodes)
+                foreach (XmlNode conf in doc["Configs"].ChildNodes.OfType<XmlElement>())
                 {
                     OneCConfigurationElement elem = new OneCConfigurationElement();
                     XmlAttribute attr = conf.Attributes["name"];
