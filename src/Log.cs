@@ -21,7 +21,7 @@ namespace Alnotor
         static string secondfilePath = "";
 
         /// <summary>
-        /// GetCurrentLogFileName uses the same limit as a literal, so keep the two in step.
+        /// The size in bytes at which GetCurrentLogFileName moves on to the next numbered file.
         /// </summary>
         public const int FILE_SIZE_BYTE_MAX = 5000000;
 
@@ -160,8 +160,8 @@ namespace Alnotor
 
         /// <summary>
         /// Builds a daily, numbered name: setup.log becomes setup_dd_MM_yyyy_1.log for today. Once
-        /// that file reaches 5000000 bytes, _2 is used, and so on. Each call checks the disk for
-        /// every number it tries.
+        /// that file reaches FILE_SIZE_BYTE_MAX bytes, _2 is used, and so on. Each call checks the
+        /// disk for every number it tries.
         /// </summary>
         internal static string GetCurrentLogFileName(string path)
         {
@@ -183,13 +183,13 @@ namespace Alnotor
                 resultFileName = pathAndFilename_withoutNumber + "_" + fileNumber.ToString() + ext;
                 tmpFile = new FileInfo(resultFileName);
 
-                if (!tmpFile.Exists || tmpFile.Length < 5000000)
+                if (!tmpFile.Exists || tmpFile.Length < FILE_SIZE_BYTE_MAX)
                     break;
 
                 fileNumber++;
             }
 
-            return resultFileName; ;
+            return resultFileName;
         }        
 
         #region Write Methods
