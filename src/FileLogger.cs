@@ -100,17 +100,8 @@ namespace Alnotor
         /// </summary>
         private static string AddDateTime(string text)
         {
-            string strMessage = "";
-            DateTime tmNow = DateTime.Now;
-            strMessage = tmNow.ToString("dd/MM/yyyy HH:mm:ss.fff") + " " + text + "\r\n";
+            string strMessage = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss.fff") + " " + text + "\r\n";
 
-   
-            string strVersion = null;
-
-            if (strVersion != null)
-            {
-                strMessage = strVersion + strMessage;
-            }
             try
             {
                 if (!string.IsNullOrEmpty(strMessage))
@@ -147,8 +138,8 @@ namespace Alnotor
                 {
                     try
                     {
-                        using (StreamWriter stragmWriter = new StreamWriter(strFilePath2, true))
-                            stragmWriter.WriteLine(strMessage);
+                        using (StreamWriter streamWriter = new StreamWriter(strFilePath2, true))
+                            streamWriter.WriteLine(strMessage);
                     }
                     catch
                     { 
@@ -285,14 +276,12 @@ namespace Alnotor
             {
                 Thread tr = Thread.CurrentThread;
                 int domID = AppDomain.CurrentDomain.Id;
-                string messageStart = "";
-                messageStart = domID.ToString() + "; " + tr.ManagedThreadId.ToString();
+                string messageStart = domID.ToString() + "; " + tr.ManagedThreadId.ToString();
                 if (!string.IsNullOrEmpty(tr.Name))
                     messageStart += "(" + tr.Name + ")";
                 messageStart += "; ";
 
-                if (messageStart != null)
-                    message = messageStart + message;
+                message = messageStart + message;
 
                 if (stackTrace)
                 {
