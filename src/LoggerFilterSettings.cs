@@ -19,7 +19,7 @@ namespace Alnotor
 
             try
             {
-                Match m = Regex.Match("", RegEx);
+                Regex.Match("", RegEx);
             }
             catch (ArgumentException)
             {
