@@ -65,13 +65,13 @@ namespace InstallWizard.SampleWizard
     /// </summary>
     public class ListViewSubItemBool : ListViewItem.ListViewSubItem
     {
-        private bool shop15Mini;
+        private bool isTrue;
 
-        public ListViewSubItemBool(bool shop15Mini)
+        public ListViewSubItemBool(bool isTrue)
         {
-            this.shop15Mini = shop15Mini;
+            this.isTrue = isTrue;
         }
 
-        public bool IsTrue { get { return this.shop15Mini; } }
+        public bool IsTrue { get { return this.isTrue; } }
     }
 }
