@@ -94,9 +94,9 @@ namespace Alnotor.ZalvaVik.Desktop
                         nEnd = path.IndexOf('"', nStart);
                         if (nEnd >= 0)
                         {
-                            string tmpDateBase = path.Substring(nStart, nEnd - nStart);
+                            string tmpDataBase = path.Substring(nStart, nEnd - nStart);
                             server = tmpServer;
-                            dataBase = tmpDateBase;
+                            dataBase = tmpDataBase;
                             return;
                         }
                     }
@@ -213,7 +213,7 @@ namespace Alnotor.ZalvaVik.Desktop
             OneCBase lastBase = null;
             string oneCVersion = defOneC;
 
-            int n1 = 0, n2 = 0;
+            int nStart = 0, nEnd = 0;
             using (TextReader objReader = System.IO.File.OpenText(strBasesFile))
             {
                 string strLine;
@@ -222,10 +222,10 @@ namespace Alnotor.ZalvaVik.Desktop
                     // If the line has no ']', the previous section's name is reused.
                     if (strLine.StartsWith("["))
                     {
-                        n1 = 1;
-                        n2 = strLine.IndexOf(']', n1);
-                        if (n2 > 0)
-                            baseName = strLine.Substring(n1, n2 - n1);
+                        nStart = 1;
+                        nEnd = strLine.IndexOf(']', nStart);
+                        if (nEnd > 0)
+                            baseName = strLine.Substring(nStart, nEnd - nStart);
                         lastBase = null;
                         oneCVersion = defOneC;
                     }
