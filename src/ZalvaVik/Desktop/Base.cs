@@ -7,7 +7,6 @@ namespace Alnotor.ZalvaVik.Desktop
     {
         private List<Base> alternatives = new List<Base>();
 
-        // Methods
         public Base()
         {
         }
@@ -32,7 +31,6 @@ namespace Alnotor.ZalvaVik.Desktop
             };
         }
 
-        // Properties
         public List<Base> Alternatives { get { return alternatives; } }
         public string Alias { get; set; }
         public bool AutoBase { get; set; }
