@@ -19,7 +19,8 @@ namespace Alnotor
             if (string.IsNullOrEmpty(value))
                 return false;
 
-            // The name table is built on the first call and reused after that. It is shared only once full.
+            // The name table is built on the first call and reused after that. It is shared only
+            // once full.
             if (_levelLogNames == null)
             {
                 string[] levelLogNames = System.Enum.GetNames(typeof(LevelLog));
